@@ -5,7 +5,6 @@ using Hnc.Controls.Engines;
 using Hnc.Controls.Views;
 using Hnc.Controls;
 using Hnc.Controls.Widgets;
-using Hnc.Controls.Win32;
 using Hnc.Controls.Manager;
 using Hnc.Frame;
 using CloudClipboard.View;

@@ -8,8 +8,6 @@ using System.Collections.ObjectModel;
 using Hnc.Controls;
 using CloudClipboardLib;
 using CloudClipboardLib.clipboard;
-using Hnc.Frame.Util;
-using Hnc.Frame.Env;
 using System.Windows.Media.Imaging;
 
 namespace CloudClipboard

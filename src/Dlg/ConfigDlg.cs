@@ -2,12 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Resources;
 using Hnc.Controls.Widgets;
-using Hnc.Controls.XmlFactory;
 using Hnc.Controls;
-using Hnc.Controls.Resources;
 using Hnc.Controls.Views;
-using Hnc.Log;
-using Hnc.Controls.XmlReaders;
 
 namespace CloudClipboard.Dlg
 {
