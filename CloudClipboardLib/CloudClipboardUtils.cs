@@ -171,7 +171,7 @@ namespace CloudClipboardLib
         /// <summary>
         /// Reads one clip folder back; types are the stored format names in file name order.
         /// </summary>
-        public static ClipboardData ReadClipboardData(string folder)
+        private static ClipboardData ReadClipboardData(string folder)
         {
             string path = Path.GetFullPath(folder);
             string descriptionPath = Path.Combine(path, DescriptionFile);

@@ -16,7 +16,7 @@ namespace CloudClipboardLib.Services
         }
 
         /// <summary>Server address, ending with "/".</summary>
-        public string ServerUrl { get; }
+        private string ServerUrl { get; }
 
         /// <summary>Session id issued by the sign-in page.</summary>
         public string Sid { get; }

@@ -60,7 +60,7 @@ namespace Hnc.Controls
         /// <summary>
         /// Folder with strings.xml, commands.xml, layout/, images/ and help/; null before Init.
         /// </summary>
-        public string ResourceRoot { get; internal set; }
+        internal string ResourceRoot { get; set; }
 
         /// <summary>
         /// The command table from commands.xml, read on first use after Init.
