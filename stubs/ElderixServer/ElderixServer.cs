@@ -95,9 +95,12 @@ namespace Elderix
                 }
                 string sid = Guid.NewGuid().ToString("N");
                 sessions[sid] = account;
-                response.StatusCode = 302;
-                response.RedirectLocation = "elderix://login?sid=" + sid + "&account_type=elderix&server_url="
-                    + Uri.EscapeDataString(prefix) + "&provider=elderix";
+                // A page that sends the browser on to the callback itself, so that the program's
+                // browser sees the navigation to it.
+                string callback = WebUtility.HtmlEncode("elderix://login?sid=" + sid + "&account_type=elderix&server_url="
+                    + Uri.EscapeDataString(prefix) + "&provider=elderix");
+                SendHtml(response, "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><meta http-equiv=\"refresh\" content=\"0; url="
+                    + callback + "\"><title>Signed in</title></head><body><p><a href=\"" + callback + "\">Continue</a></p></body></html>");
             }
             else if (route == "GET api/session" && parts.Length == 2)
             {
@@ -153,6 +156,11 @@ namespace Elderix
                 + (message == null ? "" : "<p>" + WebUtility.HtmlEncode(message) + "</p>")
                 + "<form method=\"get\" action=\"login\"><label>Account <input name=\"account\"></label> "
                 + "<button type=\"submit\">Sign in</button></form></body></html>";
+            SendHtml(response, html);
+        }
+
+        private static void SendHtml(HttpListenerResponse response, string html)
+        {
             byte[] bytes = Encoding.UTF8.GetBytes(html);
             response.StatusCode = 200;
             response.ContentType = "text/html; charset=utf-8";

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using CloudClipboardLib;
@@ -51,15 +52,17 @@ namespace CloudClipboard.Tests
         }
 
         /// <summary>
-        /// Signs in on the server's page and takes the session id from its callback address, as
-        /// the sign-in view does.
+        /// Signs in on the server's page and takes the session id from the callback address that
+        /// the answer's refresh sends the browser on to, as the sign-in view does.
         /// </summary>
         private string SignIn()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(serverUrl + "login?account=tester");
-            request.AllowAutoRedirect = false;
-            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                return CloudUtils.GetQueryStringParameters(new Uri(response.Headers["Location"]))["sid"];
+            string page;
+            using (WebClient client = new WebClient())
+                page = client.DownloadString(serverUrl + "login?account=tester");
+            string callback = Regex.Match(page, "http-equiv=\"refresh\" content=\"0; url=([^\"]*)\"").Groups[1].Value;
+            Assert.Contains("<a href=\"" + callback + "\">", page);
+            return CloudUtils.GetQueryStringParameters(new Uri(WebUtility.HtmlDecode(callback)))["sid"];
         }
 
         private static bool LogIn(string sid)
