@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
@@ -30,7 +31,8 @@ namespace CefSharp.Wpf
 {
     /// <summary>
     /// A browser element. A navigation it cannot load (a scheme other than http, https, about or
-    /// file, a redirect to such a scheme, a server or network failure) raises LoadError.
+    /// file, a redirect to such a scheme, a server or network failure) raises LoadError. A
+    /// right-click on the page opens the control's ContextMenu instead of the engine's menu.
     /// </summary>
     public class ChromiumWebBrowser : ContentControl, IDisposable
     {
@@ -112,6 +114,7 @@ namespace CefSharp.Wpf
 
         private void Browser_LoadCompleted(object sender, NavigationEventArgs e)
         {
+            AttachMenuSink();
             if (started)
             {
                 NavStateChanged?.Invoke(this, new NavStateChangedEventArgs(false));
@@ -143,6 +146,26 @@ namespace CefSharp.Wpf
             {
                 // Without the sink only the Navigating check reports failed loads.
                 errorEvents = null;
+            }
+        }
+
+        /// <summary>
+        /// Subscribes to oncontextmenu of the loaded document's HTMLDocumentEvents2.
+        /// </summary>
+        private void AttachMenuSink()
+        {
+            Guid events = typeof(HTMLDocumentEvents2).GUID;
+            try
+            {
+                if (browser.Document is IConnectionPointContainer document)
+                {
+                    document.FindConnectionPoint(ref events, out IConnectionPoint point);
+                    point.Advise(new ContextMenuSink { Owner = this }, out _);
+                }
+            }
+            catch (Exception e) when (e is COMException || e is InvalidCastException)
+            {
+                // Without the sink the engine shows its own menu on this page.
             }
         }
 
@@ -199,6 +222,43 @@ namespace CefSharp.Wpf
         {
             [DispId(271)]
             void NavigateError([In, MarshalAs(UnmanagedType.IDispatch)] object pDisp, [In] ref object url, [In] ref object frame, [In] ref object statusCode, [In, Out] ref bool cancel);
+        }
+
+        /// <summary>
+        /// The document's event interface with only the event used here; public so that the
+        /// document can call it through IDispatch.
+        /// </summary>
+        [ComImport, Guid("3050F613-98B5-11CF-BB82-00AA00BDCE0B"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+        public interface HTMLDocumentEvents2
+        {
+            [DispId(1023)]
+            bool oncontextmenu([In, MarshalAs(UnmanagedType.IDispatch)] object pEvtObj);
+        }
+
+        /// <summary>
+        /// Opens the control's ContextMenu, once the event has returned, in place of the engine's
+        /// menu.
+        /// </summary>
+        [ClassInterface(ClassInterfaceType.None)]
+        private class ContextMenuSink : StandardOleMarshalObject, HTMLDocumentEvents2
+        {
+            public ChromiumWebBrowser Owner;
+
+            public bool oncontextmenu(object pEvtObj)
+            {
+                ContextMenu menu = Owner.ContextMenu;
+                if (menu == null)
+                {
+                    return true;
+                }
+                Owner.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    menu.PlacementTarget = Owner;
+                    menu.Placement = PlacementMode.MousePoint;
+                    menu.IsOpen = true;
+                }));
+                return false;
+            }
         }
 
         /// <summary>
