@@ -49,6 +49,11 @@ namespace CloudClipboard.View
 		/// Copy of the supported formats of the last clipboard change, to skip a repeat.
 		/// </summary>
 		private System.Windows.Forms.IDataObject lastData;
+		/// <summary>
+		/// Set when a clip is saved while the frame is hidden; the list is reloaded when the frame
+		/// is shown again, however it was shown.
+		/// </summary>
+		private bool savedWhileHidden = false;
 
 		private CloudApi api;
 		private ElderixWebLogin loginView;
@@ -70,6 +75,7 @@ namespace CloudClipboard.View
 			menuBtn.Click += menuBtn_Click;
 
 			syncTimer.Tick += syncTimer_Tick;
+			IsVisibleChanged += (s, e) => { if (IsVisible && savedWhileHidden) LoadHistory(); };
 			InitTrayIcon();
 			LoadHistory();
 
@@ -223,6 +229,7 @@ namespace CloudClipboard.View
 		#region History list
 		private void LoadHistory()
 		{
+			savedWhileHidden = false;
 			clipItems.Clear();
 			foreach (ClipboardData data in CloudClipboardUtils.LoadClipboardData())
 				clipItems.Add(ToItem(data));
@@ -275,12 +282,14 @@ namespace CloudClipboard.View
 			if (saved == null)
 				return;
 
-			// While hidden the list is left alone; StateChanged reloads it when the frame is shown.
+			// While hidden the list is left alone; it is reloaded when the frame is shown again.
 			if (isShowFrame != null && isShowFrame())
 			{
 				clipItems.Insert(0, ToItem(saved));
 				Utility.setTypeIcon(typeIconItems, saved.types);
 			}
+			else
+				savedWhileHidden = true;
 
 			if (ConfigData.GetOnOffMode() == ONLINE_MODE && api != null)
 				syncQueue.Add(saved.path);
