@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Navigation;
 
@@ -254,7 +253,6 @@ namespace CefSharp.Wpf
                 Owner.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     menu.PlacementTarget = Owner;
-                    menu.Placement = PlacementMode.MousePoint;
                     menu.IsOpen = true;
                 }));
                 return false;
