@@ -133,9 +133,10 @@ namespace CloudClipboard
             {
                 return null;
             }
-            // CopyPixels copies bytes with no format conversion. The result is only correct when
-            // the source is also 32 bits per pixel in premultiplied BGRA order. Int32Rect.Empty
-            // selects the whole image.
+            // CopyPixels copies bytes with no format conversion, so the source is first converted to
+            // 32 bits per pixel in premultiplied BGRA order, the layout of Format32bppPArgb.
+            // Int32Rect.Empty selects the whole image.
+            srs = new FormatConvertedBitmap(srs, PixelFormats.Pbgra32, null, 0);
             System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(srs.PixelWidth, srs.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
             System.Drawing.Imaging.BitmapData data = bitmap.LockBits(
                     new System.Drawing.Rectangle(System.Drawing.Point.Empty, bitmap.Size),
