@@ -140,7 +140,7 @@ namespace CloudClipboardLib
         /// A format's value as file content: strings as UTF-8, streams as they are, images as PNG;
         /// null for other values.
         /// </summary>
-        private static byte[] toBytes(object value)
+        public static byte[] toBytes(object value)
         {
             if (value is string text)
                 return Encoding.UTF8.GetBytes(text);

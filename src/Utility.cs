@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Windows;
 using System.Windows.Media;
@@ -472,11 +473,14 @@ namespace CloudClipboard
                     {
                         if (CloudClipboardUtils.isTypeSupport(type1))
                         {
-                            // If either value is null, the format is treated as matching. Equals
-                            // compares strings by value, but for many other data objects it
-                            // compares by reference.
+                            // If either value is null, the format is treated as matching. Values
+                            // that Equals tells apart, such as two streams or images read from the
+                            // clipboard, still match when their saved bytes are the same.
+                            byte[] bytes1 = CloudClipboardUtils.toBytes(data1.GetData(type1));
+                            byte[] bytes2 = CloudClipboardUtils.toBytes(data2.GetData(type1));
                             if (data1.GetData(type1) != null && data2.GetData(type1) != null &&
-                            !data1.GetData(type1).Equals(data2.GetData(type1)))
+                            !data1.GetData(type1).Equals(data2.GetData(type1)) &&
+                            !(bytes1 != null && bytes2 != null && bytes1.SequenceEqual(bytes2)))
                                 return false;
                         }
                     }
