@@ -28,12 +28,17 @@ namespace CloudClipboard
             foreach (var process in localProcesses)
             {
                 // A process with the same name and company also counts as running, so this copy
-                // quits before any window is created.
-                if (process.Id != currentProcess.Id &&
-                    process.MainModule.FileVersionInfo.CompanyName.Equals(currentProcess.MainModule.FileVersionInfo.CompanyName))
+                // quits before any window is created. One whose module cannot be read, such as
+                // another user's, is not counted.
+                try
                 {
-                    return false;//如果已经启动，则直接返回
+                    if (process.Id != currentProcess.Id &&
+                        string.Equals(process.MainModule.FileVersionInfo.CompanyName, currentProcess.MainModule.FileVersionInfo.CompanyName))
+                    {
+                        return false;//如果已经启动，则直接返回
+                    }
                 }
+                catch (System.ComponentModel.Win32Exception) { }
             }
 
             application = new Application();
