@@ -279,6 +279,7 @@ namespace CloudClipboard.Dlg
             if (syncNotificationCheck != null)
             {
                 syncNotificationCheck.IsChecked = true;
+                syncNotificationCheck.IsEnabled = true;
             }
             Check autoStart = this.Find("IDC_AUTO_START", true) as Check;
             if (autoStart != null)
