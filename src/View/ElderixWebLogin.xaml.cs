@@ -50,7 +50,7 @@ namespace CloudClipboard.View
 			browser.LoadError += browser_LoadError;
 
 			// Language Setting
-			this.gotoLocalMode.Caption = App.Instance.FrameEngine.ControlEngine.StringManager.GetString("IDS_GotoOnlineMode");
+			this.gotoLocalMode.Caption = App.Instance.FrameEngine.ControlEngine.StringManager.GetString("IDS_GotoLocalMode");
 			this.gotoLocalMode.Commanding += gotoLocalMode_Click;
 			this.browserErrorEmptyText.Caption = App.Instance.FrameEngine.ControlEngine.StringManager.GetString("IDS_ERROR_NETWORK_DISCONNECT");
 			// Only the image source is kept. The wrapper is disposed right after.
