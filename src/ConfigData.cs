@@ -15,7 +15,7 @@ namespace CloudClipboard
         /// Verbatim strings, so the doubled backslashes are passed to the registry exactly as
         /// written. Any code that reads these values must use the same path text.
         /// </summary>
-        private const string regstryKey = @"Software\\Hnc\\CloudClipboard\\10.0";
+        private const string registryKey = @"Software\\Hnc\\CloudClipboard\\10.0";
         private const string settingKey = @"Software\\Hnc\\CloudClipboard\\10.0\settings";
 
         /// <summary>

@@ -90,24 +90,24 @@ namespace CloudClipboard.Dlg
         {
             // Each control is looked up and skipped if absent, so the layout file may omit any of
             // them.
-            Label logLabel = this.Find("IDC_Logo", true) as Label;
-            if (logLabel != null)
+            Label logoLabel = this.Find("IDC_Logo", true) as Label;
+            if (logoLabel != null)
             {
                 var logo = App.Instance.FrameEngine.ControlEngine.ImageManager.GetFullPath("ic_infodlg.png", ImageCategory.Default);
                 if (String.IsNullOrEmpty(logo))
                 {
                     return;
                 }
-                logLabel.Image = new Image(Engine, logo);
+                logoLabel.Image = new Image(Engine, logo);
             }
 
-            Label productv = this.Find("IDC_ProductID", true) as Label;
-            if (productv != null)
+            Label productVersion = this.Find("IDC_ProductID", true) as Label;
+            if (productVersion != null)
             {
                 string version = App.Instance.FrameEngine.ControlEngine.StringManager.GetString("IDS_ProductVersion", ContainerType.Window);
                 version += " ";
                 version += System.Diagnostics.Process.GetCurrentProcess().MainModule.FileVersionInfo.FileVersion;
-                productv.Caption = version;
+                productVersion.Caption = version;
             }
 
             Edit folderPath = this.Find("IDC_AppFolder", true) as Edit;
@@ -123,8 +123,8 @@ namespace CloudClipboard.Dlg
                 
             }
 
-            Edit copyr = this.Find("IDC_CopyrightInfo", true) as Edit;
-            if (copyr != null)
+            Edit copyrightInfo = this.Find("IDC_CopyrightInfo", true) as Edit;
+            if (copyrightInfo != null)
             {
                 string copyright = "";
                 // An event trial shows the trial contract text. Every other edition shows the
@@ -135,7 +135,7 @@ namespace CloudClipboard.Dlg
                     copyright = App.Instance.FrameEngine.ControlEngine.StringManager.GetString("IDS_UseContractContents_Fullversion", ContainerType.Window);
                 copyright += Environment.NewLine;
                 copyright += "Copyright 2017. Drameza Inc. All rights reserved.";
-                copyr.Text = copyright;
+                copyrightInfo.Text = copyright;
             }
         }
 
