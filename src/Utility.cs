@@ -128,17 +128,17 @@ namespace CloudClipboard
         }
 
         #region bitmap source to bitmap
-        public static System.Drawing.Bitmap BitmapSourceToBitmap(BitmapSource srs)
+        public static System.Drawing.Bitmap BitmapSourceToBitmap(BitmapSource bitmapSource)
         {
-            if (srs == null)
+            if (bitmapSource == null)
             {
                 return null;
             }
             // CopyPixels copies bytes with no format conversion, so the source is first converted to
             // 32 bits per pixel in premultiplied BGRA order, the layout of Format32bppPArgb.
             // Int32Rect.Empty selects the whole image.
-            srs = new FormatConvertedBitmap(srs, PixelFormats.Pbgra32, null, 0);
-            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(srs.PixelWidth, srs.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+            bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Pbgra32, null, 0);
+            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(bitmapSource.PixelWidth, bitmapSource.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
             System.Drawing.Imaging.BitmapData data = bitmap.LockBits(
                     new System.Drawing.Rectangle(System.Drawing.Point.Empty, bitmap.Size),
                     System.Drawing.Imaging.ImageLockMode.WriteOnly,
@@ -146,7 +146,7 @@ namespace CloudClipboard
 
             // The buffer size is Height times Stride. For example, a 120x80 image has a stride of
             // 480 bytes, so the buffer is 38400 bytes.
-            srs.CopyPixels(
+            bitmapSource.CopyPixels(
                 System.Windows.Int32Rect.Empty,
                 data.Scan0,
                 data.Height * data.Stride,
@@ -456,11 +456,8 @@ namespace CloudClipboard
             if (data1 == null || data2 == null)
                 return false;
 
-            string[] data1TypeList = null;
-            string[] data2TypeList = null;
-
-            data1TypeList = data1.GetFormats();
-            data2TypeList = data2.GetFormats();
+            string[] data1TypeList = data1.GetFormats();
+            string[] data2TypeList = data2.GetFormats();
 
             if (data1TypeList == null || data2TypeList == null)
                 return false;
