@@ -266,7 +266,6 @@ namespace CloudClipboard
         {
             // 窗口框架
             frameWindow = App.Instance.FrameEngine.FrameManager.CreateFrame(frameWindow_Closed, false, true);
-            // The main frame must exist before RegisterEvent, which subscribes to its events.
             frameWindow.IsDefaultMaximize = false; // 当文件框架窗口的组件都准备就绪后，是否默认最大化显示
 
             // 事件订阅
@@ -276,6 +275,7 @@ namespace CloudClipboard
             frameWindow.Closing += new System.ComponentModel.CancelEventHandler(frameWindow_Closing);
 
             // 主框架
+            // The main frame must exist before RegisterEvent, which subscribes to its events.
             mainFrame = new MainFrame();
             frameWindow.View = mainFrame;
 
